@@ -131,10 +131,12 @@ namespace TalkButton
             }
             Debug.WriteLine("[VNP TALK BUTTON]VNP Device Session connection was successful {0}", (MediaRequestMode)mode);
 
-            vnpDeviceSession.SendLogInRequest(username, password);
-
+            // The watchdog starts before the request goes out: a reply that came before its first
+            // look would leave it spinning.
             _loginMonitor = new Thread(LoginMonitorHandler);
             _loginMonitor.Start();
+
+            vnpDeviceSession.SendLogInRequest(username, password);
         }
 
         public void SetProfileID(int profileID)
