@@ -376,6 +376,8 @@ namespace TalkButton
                                 OnCommandResponsed(CommandID.CMD_MEDIA_REQUEST, nRescode);
                             return;
                         }
+                        _mediaMonitor = null;
+                        _isMediaReqSuccess = true;
 						 // For MediaSesionID Setting
                         byte[] abytMediaData = new byte[VNPMediaRequest.GetSize()];
                         Buffer.BlockCopy(abytData, VNPHeader.GetSize(), abytMediaData, 0, abytMediaData.Length);
@@ -470,12 +472,24 @@ namespace TalkButton
         {
             // Object and device session IDs come from the login reply. The profile ID is whatever
             // SetProfileID last stored, or 0 if it was never called.
+            StartMediaMonitor();
             vnpDeviceSession.SendMediaRequest(mode, connPairID, _abytObjectID, _abytDeviceSessionID, _profileID);
         }
 
         public void MediaRequest(int mode, int connPairID, byte[] abytStarttime, byte[] abytEndtime, int eventType)
         {
+            StartMediaMonitor();
             vnpDeviceSession.SendMediaRequest(mode, connPairID, _abytObjectID, _abytDeviceSessionID, _profileID, abytStarttime, abytEndtime, eventType);
+        }
+
+        private void StartMediaMonitor()
+        {
+            // Started before the request goes out, so that a quick reply cannot come before the
+            // watchdog's first look.
+            _isMediaReqSuccess = false;
+            _mediaMonitor = new Thread(MediaMonitorHandler);
+            _mediaMonitor.IsBackground = true;
+            _mediaMonitor.Start();
         }
 
         //// Monitoring whether connection is alive or not.
