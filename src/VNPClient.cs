@@ -98,7 +98,10 @@ namespace TalkButton
 
             _isRunning = true;
 
-            // The thread starts now but waits on _heartBeatEvent until login completes.
+            // The thread starts now but waits on _heartBeatEvent until login completes. A signal
+            // left by an earlier run is cleared first, so that it does not start heartbeats before
+            // login.
+            _heartBeatEvent.Reset();
             _heartBeatThread = new Thread(new ThreadStart(HandleHeartBeat));
             _heartBeatThread.IsBackground = true;
             _heartBeatThread.Start();
@@ -165,6 +168,9 @@ namespace TalkButton
                         return;
                     Debug.WriteLine("[VNP TALK BUTTON]Login Failed! disconnecting...");
                     _isRunning = false;
+                    // The heartbeat thread still waits for the login: release it and let it end.
+                    _heartBeatEvent.Set();
+                    _heartBeatThread.Join();
                     if (OnDisconnected != null)
                     {
                         Debug.WriteLine("[VNP TALK BUTTON]Disconnecting... Re-connect...");
@@ -256,10 +262,12 @@ namespace TalkButton
 
             try
             {
-                // This blocks until the heartbeat thread sees _isRunning cleared and leaves its
-                // loop, which can take up to one 5 second sleep. OnDisconnected is therefore
-                // raised only after heartbeats have stopped.
-                _heartBeatEvent.WaitOne();
+                // This releases the heartbeat thread if it still waits for the login, then blocks
+                // until it sees _isRunning cleared and leaves its loop, which can take up to one 5
+                // second sleep. OnDisconnected is therefore raised only after heartbeats have
+                // stopped. Join lets a second caller (a drop and a heartbeat timeout) wait as well.
+                _heartBeatEvent.Set();
+                _heartBeatThread.Join();
             }
             catch (Exception e)
             {
@@ -530,19 +538,22 @@ namespace TalkButton
                 {
                     break;
                 }
-                if (vnpDeviceSession != null && vnpDeviceSession.IsConnected)
-                    vnpDeviceSession.SendHeartBeatRequest(_abytObjectID, _abytDeviceSessionID);
+                // A local copy, since Stop may clear the field on another thread.
+                VNPDeviceSession deviceSession = vnpDeviceSession;
+                if (deviceSession != null && deviceSession.IsConnected)
+                    deviceSession.SendHeartBeatRequest(_abytObjectID, _abytDeviceSessionID);
             }
-            // On exit this signals the same event, and vnpSession_OnDisconnected waits for that
-            // signal. Since the event is an AutoResetEvent, each Set releases only one waiter.
+            // On exit this signals the same event; vnpSession_OnDisconnected waits with Join
+            // instead, and Start clears the signal for the next run.
             _heartBeatEvent.Set();
         }
         public void SendProprietaryMsgRequest()
         {
             // When the device session is missing or not connected, nothing is sent and nothing is
             // reported.
-            if (vnpDeviceSession != null && vnpDeviceSession.IsConnected)
-                vnpDeviceSession.SendProprietaryMsgRequest(_abytObjectID, _abytDeviceSessionID, 2);
+            VNPDeviceSession deviceSession = vnpDeviceSession;
+            if (deviceSession != null && deviceSession.IsConnected)
+                deviceSession.SendProprietaryMsgRequest(_abytObjectID, _abytDeviceSessionID, 2);
         }
     }
 }

@@ -217,10 +217,13 @@ namespace TalkButton.Tests
             Expect("disconnected 0", 25);
         }
 
-        [Fact]
-        public void TheDeviceClosingTheLinkIsADrop()
+        [Theory]
+        [InlineData("secret")]
+        // Before the run's heartbeats have started.
+        [InlineData("wrong")]
+        public void TheDeviceClosingTheLinkIsADrop(string password)
         {
-            Start(MediaRequestMode.LIVE);
+            Start(MediaRequestMode.LIVE, password);
             _device.Stop();
             Expect("disconnected 0", 7);
         }
