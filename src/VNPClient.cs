@@ -543,9 +543,6 @@ namespace TalkButton
                 if (deviceSession != null && deviceSession.IsConnected)
                     deviceSession.SendHeartBeatRequest(_abytObjectID, _abytDeviceSessionID);
             }
-            // On exit this signals the same event; vnpSession_OnDisconnected waits with Join
-            // instead, and Start clears the signal for the next run.
-            _heartBeatEvent.Set();
         }
         public void SendProprietaryMsgRequest()
         {
