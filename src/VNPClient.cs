@@ -35,7 +35,7 @@ namespace TalkButton
         /// This starts as true so the first pass of MonitorConnection does not report a drop before
         /// any heartbeat has been sent.
         /// </summary>
-        private bool _isDeviceDisconnected = true;
+        private bool _isHeartBeatReceived = true;
 
         private bool _isLogin = false;
         private bool _isMediaReqSuccess = false;
@@ -429,7 +429,7 @@ namespace TalkButton
                     {
                         nRescode = GetResponseCode(abytData);
                         // Each heartbeat reply marks the link as alive for MonitorConnection.
-                        _isDeviceDisconnected = true;
+                        _isHeartBeatReceived = true;
                         Debug.WriteLine("[VNP TALK BUTTON]VNP Device Session CMD_HEARTBEAT(LIVE) : ResCode({0:x})", nRescode);
                         break;
                     }
@@ -509,7 +509,7 @@ namespace TalkButton
                 // reply arrives within the 7 second sleep, the link is reported as dropped with
                 // mode 0. Heartbeats go out every 5 seconds, so each window covers at least one
                 // request.
-                if (!_isDeviceDisconnected)
+                if (!_isHeartBeatReceived)
                 {
                     Debug.WriteLine("[VNP TALK BUTTON]NO HEARTBEAT");
                     // That call clears _isRunning, so this loop ends after reporting once.
@@ -517,7 +517,7 @@ namespace TalkButton
                 }
                 else
                 {
-                    _isDeviceDisconnected = false;
+                    _isHeartBeatReceived = false;
                     Thread.Sleep(7000);
                 }
             }
