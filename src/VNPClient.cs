@@ -102,15 +102,15 @@ namespace TalkButton
             // left by an earlier run is cleared first, so that it does not start heartbeats before
             // login.
             _heartBeatEvent.Reset();
-            _heartBeatThread = new Thread(new ThreadStart(HandleHeartBeat));
+            _heartBeatThread = new Thread(HandleHeartBeat);
             _heartBeatThread.IsBackground = true;
             _heartBeatThread.Start();
 
             vnpDeviceSession = new VNPDeviceSession();
             // Handlers are attached before connecting so that an early reply or drop is not
             // missed.
-            vnpDeviceSession.OnResponseReceived += new VNPDeviceSession.OnResponseReceivedEventHandler(vnpDeviceSession_ResponseReceived);
-            vnpDeviceSession.OnDisconnected += new VNPDeviceSession.OnDisconnectedEventHandler(vnpSession_OnDisconnected);
+            vnpDeviceSession.OnResponseReceived += vnpDeviceSession_ResponseReceived;
+            vnpDeviceSession.OnDisconnected += vnpSession_OnDisconnected;
 
             // In talk mode the talk session must exist before the login reply arrives, because
             // that reply is what connects it.
@@ -216,10 +216,9 @@ namespace TalkButton
             if (vnpDeviceSession != null)
             {
                 // Handlers are detached before Close so that a disconnect raised while closing is
-                // not passed on as a link drop. Removing a new delegate works because delegates
-                // compare equal by target and method.
-                vnpDeviceSession.OnResponseReceived -= new VNPDeviceSession.OnResponseReceivedEventHandler(vnpDeviceSession_ResponseReceived);
-                vnpDeviceSession.OnDisconnected -= new VNPDeviceSession.OnDisconnectedEventHandler(vnpSession_OnDisconnected);
+                // not passed on as a link drop.
+                vnpDeviceSession.OnResponseReceived -= vnpDeviceSession_ResponseReceived;
+                vnpDeviceSession.OnDisconnected -= vnpSession_OnDisconnected;
                 vnpDeviceSession.Close();
                 vnpDeviceSession = null;
             }
@@ -235,12 +234,10 @@ namespace TalkButton
 
         private int GetResponseCode(byte[] abytData)
         {
-            byte[] abytCode = new byte[2];
             // The code is two bytes at offset 38, read as a signed value in the platform's byte
             // order. On a little-endian machine, bytes 0x01 0x00 give 1. Values of 0x8000 and
             // above come out negative.
-            Buffer.BlockCopy(abytData, 38, abytCode, 0, abytCode.Length);
-            return BitConverter.ToInt16(abytCode, 0);
+            return BitConverter.ToInt16(abytData, 38);
         }
 
         private int GetMediaSessionID(byte[] abytData)
@@ -354,7 +351,7 @@ namespace TalkButton
                                 _monitorConnectThread = new Thread(MonitorConnection);
                                 _monitorConnectThread.IsBackground = true;
                                 _monitorConnectThread.Start();
-                                Debug.WriteLine("monitorConnectThread started", nRescode);
+                                Debug.WriteLine("monitorConnectThread started");
                             }
                             Debug.WriteLine("[VNP TALK BUTTON]LogIn Complete");
                            
