@@ -165,8 +165,8 @@ namespace TalkButton.Stubs
             switch ((CommandID)abytPacket[20])
             {
                 case CommandID.CMD_LOGIN:
-                    string username = Encoding.ASCII.GetString(abytPacket, 40, 32).TrimEnd('\0');
-                    string password = Encoding.ASCII.GetString(abytPacket, 72, 32).TrimEnd('\0');
+                    string username = Encoding.ASCII.GetString(abytPacket, VNPHeader.GetSize(), 32).TrimEnd('\0');
+                    string password = Encoding.ASCII.GetString(abytPacket, VNPHeader.GetSize() + 32, 32).TrimEnd('\0');
                     if (username != _username || password != _password)
                     {
                         Console.WriteLine("[VNP DEVICE]Login refused for \"{0}\"", username);
@@ -222,7 +222,7 @@ namespace TalkButton.Stubs
                     break;
 
                 case CommandID.CMD_PROPRIETARY_MSG:
-                    LastProprietaryMsgType = BitConverter.ToInt32(abytPacket, 40);
+                    LastProprietaryMsgType = BitConverter.ToInt32(abytPacket, VNPHeader.GetSize());
                     Console.WriteLine("[VNP DEVICE]Proprietary message of type {0}", LastProprietaryMsgType);
                     Send(conn, Reply(CommandID.CMD_PROPRIETARY_MSG, 0, new byte[0]));
                     break;
@@ -231,18 +231,18 @@ namespace TalkButton.Stubs
                     int mediaSessionID = BitConverter.ToInt32(abytPacket, 24);
                     if (conn.MediaSessionID == 0 || mediaSessionID != conn.MediaSessionID)
                     {
-                        Console.WriteLine("[VNP DEVICE]Dropped {0} bytes of talk audio with media session {1}, not granted to this connection", abytPacket.Length - 40, mediaSessionID);
+                        Console.WriteLine("[VNP DEVICE]Dropped {0} bytes of talk audio with media session {1}, not granted to this connection", abytPacket.Length - VNPHeader.GetSize(), mediaSessionID);
                         break;
                     }
                     lock (_lock)
-                        File.AppendAllBytes(_speakerFile, abytPacket[40..]);
+                        File.AppendAllBytes(_speakerFile, abytPacket[VNPHeader.GetSize()..]);
                     break;
             }
         }
 
         private void HandleMediaRequest(Connection conn, byte[] abytPacket, ushort deviceSessionID, bool isKnown)
         {
-            byte[] abytBody = abytPacket[40..];
+            byte[] abytBody = abytPacket[VNPHeader.GetSize()..];
             LastMediaRequest = abytBody;
             MediaRequestMode mode = (MediaRequestMode)abytBody[1];
             Console.WriteLine("[VNP DEVICE]Media request: mode {0}, pair {1}, profile {2}, start {3}, end {4}, event type {5}",
